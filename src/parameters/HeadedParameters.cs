@@ -1,0 +1,7 @@
+namespace parameters
+{
+    public class HeadedParameters
+    {
+        public Parameter[] m_Parameters;
+    }
+}
