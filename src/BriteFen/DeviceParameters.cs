@@ -14,7 +14,6 @@ namespace BriteFen
             m_Device = p_Device;
         }
 
-        public void ShowLogoDialog(string p_Message) { throw new NotImplementedException(); }
         public bool LoadXMLS_Conf(string p_FileName, bool p_UseDefault) { throw new NotImplementedException(); }
         public bool get_m_Chk_XMLSID() { throw new NotImplementedException(); }
         public void set_m_Chk_XMLSID(bool value) { throw new NotImplementedException(); }
