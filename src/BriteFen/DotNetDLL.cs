@@ -113,6 +113,10 @@ namespace BriteFen
             // The touches go into the device's own dll_m_Touches buffer. Callers read them back
             // through the GetTouch_ accessors.
             returnValue = m_SelsatiaDevice.ControllerGetTouches(m_SelsatiaDevice.dll_m_Touches) ;
+            if (returnValue)
+            {
+                m_DeviceParameters.CatchTouches();
+            }
             return returnValue;
         }
  
