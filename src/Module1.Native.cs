@@ -96,12 +96,6 @@ internal partial class Module1
 	[DllImport("Kernel32.dll", EntryPoint = "ReadFile", CharSet = CharSet.Unicode, ExactSpelling = false, PreserveSig = true)]
 	public unsafe static extern int MyReadFile(void* hFile, void* lpBuffer, uint nNumberOfBytesToRead, uint* lpNumberOfBytesRead, void* lpOverlapped);
 
-	/// <summary>
-	/// A HID handle takes one whole output report a call, OutputReportByteLength bytes.
-	/// </summary>
-	[DllImport("Kernel32.dll", EntryPoint = "WriteFile", CharSet = CharSet.Unicode, ExactSpelling = false, PreserveSig = true)]
-	public unsafe static extern int MyWriteFile(void* hFile, void* lpBuffer, uint nNumberOfBytesToWrite, uint* lpNumberOfBytesWritten, void* lpOverlapped);
-
 	[DllImport("Kernel32.dll", EntryPoint = "CloseHandle", CharSet = CharSet.Unicode, ExactSpelling = false, PreserveSig = true)]
 	public unsafe static extern int MyCloseHandle(void* hObject);
 }

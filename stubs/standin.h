@@ -10,8 +10,9 @@
  * else the defaults below. One "key=value" a line, '#' starts a comment. It is read again at each
  * device enumeration (SetupDiGetClassDevs) and, for the touches, before each touch report.
  *   vid=0x0F0F pid=0x0001           USB IDs (the defaults are Parameters' defaults)
- *   firmware=0x25214321              firmware ID: digit 5 gives the type (1 T, 2 S, 3 U), the top
- *                                    byte 0x25 or 0x23 protocol 2, anything else protocol 1
+ *   firmware=0x25211234              firmware ID: its fifth hex digit gives the type (1 T, 2 S,
+ *                                    3 U, else X), a top byte of 0x25 or 0x23 protocol 2, any
+ *                                    other protocol 1 (0x13211234: T, protocol 1)
  *   serial=1234  hardware=0x0A01  board=3
  *   inlen=65                         touch input report length: 65 generic, 62 or 82
  *   geometry=2 49 1 32 48 32         first CS, last CS, first CD, last CD, frame width, height
@@ -47,7 +48,7 @@
  * Buffers (read through 0xC3): 4 image: [0] 4, then width x height ushorts, row by row;
  *   5 physical: [0] 5, first CS, last CS, first CD, last CD, width, height (ushorts);
  *   6 status: [0] 6, [1] flash mode, [2] touch reports on, [3] debug open, [4..5] image source,
- *   [6] restarts;  7 clusters, 8 regions, 9 waters: [0] type, [1] count, then for each
+ *   [6] restarts, [7] last command (0x9F aside), [8..9] its value, [10] the interface it came on;  7 clusters, 8 regions, 9 waters: [0] type, [1] count, then for each
  *   ID, State, C0, R0, C1, R1 (ushorts), and Area (ushort) for regions.
  * Touch interface, input reports (while touch reports are on, one each 10 ms):
  *   inlen 65 (generic): [0] 0x01, 10 x 5 bytes (ID << 3 | tip, X low, X high & 0x7F, Y low,
@@ -58,8 +59,8 @@
  * Params interface, feature report 0xD0 random-access parameter: set [1] op (1 select for
  *   reading, 2 write), [2] up-to-date, [3] name length, [4..] name, then value length, value;
  *   get: [1] 1 when the selected name exists, [2] up-to-date, [3] value length, [4..] value.
- * Custom interface: output report [0] 0x02 is answered by input report [0] 0x02, [1] | 0x80,
- *   the rest unchanged; with the debug interface open on a protocol-1 device, input reports 0x03
+ * Commands go on any interface. Custom interface: any other feature report it is sent is
+ *   answered by an input report, the same bytes with [1] | 0x80; with the debug interface open on a protocol-1 device, input reports 0x03
  *   stream the image: [1..2] first cell, [3] n (at most 30), [4..] n ushorts.
  */
 #ifndef STANDIN_H

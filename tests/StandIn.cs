@@ -8,9 +8,9 @@ using BriteFen;
 /// </summary>
 internal static class StandIn
 {
-    public const string T2 = "firmware=0x25214321\nserial=1234\nhardware=0x0A01\nboard=3\n";
-    public const string T1 = "firmware=0x13214321\nserial=1234\nhardware=0x0A01\nboard=3\n";
-    public const string S2 = "firmware=0x25224321\nserial=1234\nhardware=0x0A01\nboard=3\ninlen=62\n";
+    public const string T2 = "firmware=0x25211234\nserial=1234\nhardware=0x0A01\nboard=3\n";
+    public const string T1 = "firmware=0x13211234\nserial=1234\nhardware=0x0A01\nboard=3\n";
+    public const string S2 = "firmware=0x25222345\nserial=1234\nhardware=0x0A01\nboard=3\ninlen=62\n";
 
     /// <summary>
     /// Writes the stand-in's settings to a file and points SELSATIA_DEVICE at it.
