@@ -3098,13 +3098,13 @@ namespace ct_device
 
         public int dll_CheckModel()
         {
-            if (!CheckDevice())
-            {
-                return 1;
-            }
-            else if (ControllerType == "X")
+            if (ControllerType == "X" && m_HidTouch.isDeviceAttached())
             {
                 return 5;
+            }
+            else if (!CheckDevice())
+            {
+                return 1;
             }
 
             return 0;
