@@ -952,15 +952,13 @@ namespace BriteFen
                         numValue = RnumValue[i];
                         // The THQA blob is stored with a "0x404A" prefix, added unless it is
                         // already there. For example "1234" and "0x1234" both become "0x404A1234".
-                        // Substring(0, 6) throws if val is shorter than 6 characters, and
-                        // Substring(0, 2) if it is shorter than 2.
                         if (localname.ToUpper() == "THQA_BLOB")
                         {
-                            if ((val.Substring(0, 6).ToLower() == "0x404a") == true)
+                            if ((val.ToLower().StartsWith("0x404a")) == true)
                             {
                                 Rvalues = (string)val;
                             }
-                            else if ((val.Substring(0, 2).ToLower() == "0x") == true)
+                            else if ((val.ToLower().StartsWith("0x")) == true)
                             {
                                 Rvalues = (string)("0x404A" + val.Substring(2));
                             }
