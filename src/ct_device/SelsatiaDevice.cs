@@ -126,6 +126,7 @@ namespace ct_device
 
             // Number of touches per report.
             m_NTouchPerReport = 10;
+            m_NBytesTouch = 5;
 
             // Create the container of touch points.
             m_TouchesContainer = new TouchesContainer(m_nTouchesMax);

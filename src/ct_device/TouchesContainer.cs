@@ -27,24 +27,48 @@ namespace ct_device
         public byte nMax;
         public ushort TimeStamp;
 
+        /// <summary>
+        /// Holds n touch points.
+        /// </summary>
         public TouchesContainer(byte n)
         {
-            throw new NotImplementedException();
+            touches = new TouchPoint[n];
+            nMax = n;
         }
 
+        /// <summary>
+        /// Copies the touches of p_Source into this container, index by index.
+        /// </summary>
         public void Assign(TouchesContainer p_Source)
         {
-            throw new NotImplementedException();
+            Array.Copy(p_Source.touches, touches, Math.Min(nMax, p_Source.nMax));
+            nTotal = p_Source.nTotal;
+            TimeStamp = p_Source.TimeStamp;
         }
 
+        /// <summary>
+        /// Clears this container and puts each touch of p_Source that has an ID at index ID - 1.
+        /// </summary>
         public void Assign_By_ID(TouchesContainer p_Source)
         {
-            throw new NotImplementedException();
+            Array.Clear(touches, 0, nMax);
+            foreach (TouchPoint touch in p_Source.touches)
+            {
+                if (touch.ID != 0)
+                {
+                    touches[touch.ID - 1] = touch;
+                }
+            }
+            nTotal = p_Source.nTotal;
+            TimeStamp = p_Source.TimeStamp;
         }
 
+        /// <summary>
+        /// Releases the touch points.
+        /// </summary>
         public void Dispose()
         {
-            throw new NotImplementedException();
+            touches = null;
         }
     }
 }
