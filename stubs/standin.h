@@ -34,9 +34,11 @@
  *   0xC4 set  parameter table: [1] op (1 select for reading, 2 write), [2..3] index, [4] length,
  *             [5..] text;  get: [1..2] selected index, [3] length, [4..] text ("" when unset)
  *   0xC5 set  flash: [1] op, [2..5] address, then op 1 erase [6..9] length; op 2 write [6] n,
- *             [7..] data; op 3 checksum [6..9] length; op 4 PFlash operation [2] code;
- *             op 5 unlock (S); op 6 lock (S);  get: [1] status of the last op (0 ok, else
- *             refused), [2..5] last checksum (byte sum)
+ *             [7..] data; op 3 checksum [6..9] length; op 4 PFlash operation [2] code (0 erase
+ *             program flash 0..0xBFF, 1 erase all 0..0xFFF, parameter flash too, 2 complete:
+ *             flash mode off, restart); op 5 unlock (S): flash mode on; op 6 lock (S): off;
+ *             get: [1] status of the last op (0 ok, else refused), [2..5] last checksum (byte
+ *             sum). Erased flash reads 0xFF; erase, write and the erase codes need flash mode.
  *   0xC6 set  register: [1] op (1 select for reading, 2 write), [2] register, [3..6] value;
  *             get: [1] selected register, [2..5] value
  *   0xC7 set  vendor challenge [1..8];  get: [1..8] the device's answer
