@@ -37,7 +37,7 @@ int flash_set_feature(const uint8_t *r, int len)
     if ((r[1] >= 1 && r[1] <= 3) && (a > FLASH_SIZE || n > FLASH_SIZE - a || (r[1] == 2 && n > 58)))
     {
         status = 2;
-        return 0;
+        return 1;
     }
     switch (r[1])
     {
@@ -61,8 +61,7 @@ int flash_set_feature(const uint8_t *r, int len)
             status = erase(0, FLASH_SIZE);
         else if (r[2] == 2)
         {
-            dev.flash_mode = dev.unlocked = 0;
-            device_restart();
+            device_restart(); /* leaves flash mode, locks */
             status = 0;
         }
         else
@@ -76,7 +75,7 @@ int flash_set_feature(const uint8_t *r, int len)
     default:
         status = 2;
     }
-    return 0;
+    return 1;
 }
 
 int flash_get_feature(uint8_t *r, int len)

@@ -9,7 +9,7 @@ using Xunit;
 /// </summary>
 public class FlashTests
 {
-    private const string T1 = "firmware=0x13114321\nserial=1234\nhardware=0x0A01\nboard=3\n";
+    private const string T1 = "firmware=0x13101234\nserial=1234\nhardware=0x0A01\nboard=3\n";
     private static readonly string Sample = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "sample.fw");
 
     private static unsafe int OpenFile(string path)
