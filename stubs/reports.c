@@ -5,9 +5,9 @@
  * Image cell: 100 + image source + for each touch max(0, 400 - 100 * (|dcolumn| + |drow|)).
  * Clusters: one a touch, its cell +-1; regions: one a touch, its cell +-2, Area the cells of the
  * box; waters: one a touch whose tip switch is off, its cell +-1 (boxes cut at the frame's edges,
- * State 1, ID the touch's). Time stamp: a millisecond counter, 16 bits.
+ * State 1, ID the touch's). Time stamp: a millisecond counter, 16 bits. The protocol-1 stream
+ * (0x03) goes round the image 30 cells a report.
  */
-#include <string.h>
 #include <stdlib.h>
 #include <time.h>
 #include "standin.h"
@@ -24,8 +24,6 @@ int touch_report(uint8_t *r, int len)
     int i, s = controller_type() == 'S';
     uint16_t t = millis();
 
-    read_touch_settings();
-    memset(r, 0, len);
     r[0] = 0x01;
     for (i = 0; i < dev.ntouches; i++)
     {
@@ -124,7 +122,6 @@ int image_chunk(uint8_t *r, int len)
     if (next >= cells)
         next = 0;
     n = cells - next < 30 ? cells - next : 30;
-    memset(r, 0, len);
     r[0] = 0x03;
     put16(r + 1, next);
     r[3] = n;

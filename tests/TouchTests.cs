@@ -138,7 +138,8 @@ public class TouchTests
     [Fact]
     public void PalmReportsGiveABoxAroundEachTouch()
     {
-        Assert.Equal(0, StandIn.Open(StandIn.T2 + Touches));
+        // Waters need an SVN revision of 776 or more.
+        Assert.Equal(0, StandIn.Open(StandIn.T2 + "firmware=0x25211321\n" + Touches));
         SelsatiaDevice device = Device();
 
         Assert.True(device.ControllerGetClusters());

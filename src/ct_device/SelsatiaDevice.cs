@@ -776,7 +776,7 @@ namespace ct_device
                 if (m_ControllerType == "S")
                 {
                     /* Slave True report*/
-                    if (m_HidTouch.getInBufLen() != 62)
+                    if (m_HidTouch.getInBufLen() == 62)
                     {
                         ptr = (byte*)Module1.malloc(62);
                         position = 0;
