@@ -126,6 +126,7 @@ namespace ct_device
 
             // Number of touches per report.
             m_NTouchPerReport = 10;
+            m_NBytesTouch = 5;
 
             // Create the container of touch points.
             m_TouchesContainer = new TouchesContainer(m_nTouchesMax);
@@ -775,7 +776,7 @@ namespace ct_device
                 if (m_ControllerType == "S")
                 {
                     /* Slave True report*/
-                    if (m_HidTouch.getInBufLen() != 62)
+                    if (m_HidTouch.getInBufLen() == 62)
                     {
                         ptr = (byte*)Module1.malloc(62);
                         position = 0;
