@@ -50,8 +50,9 @@
  * Buffers (read through 0xC3): 4 image: [0] 4, then width x height ushorts, row by row;
  *   5 physical: [0] 5, first CS, last CS, first CD, last CD, width, height (ushorts);
  *   6 status: [0] 6, [1] flash mode, [2] touch reports on, [3] debug open, [4..5] image source,
- *   [6] restarts, [7] last command (0x9F aside), [8..9] its value, [10] the interface it came on;  7 clusters, 8 regions, 9 waters: [0] type, [1] count, then for each
- *   ID, State, C0, R0, C1, R1 (ushorts), and Area (ushort) for regions.
+ *   [6] restarts, [7] last command (0x9F aside), [8..9] its value, [10] the interface it came
+ *   on (0 touch, 1 params, 2 custom);  7 clusters, 8 regions, 9 waters: [0] type, [1] count,
+ *   then for each ID, State, C0, R0, C1, R1 (ushorts), and Area (ushort) for regions.
  * Touch interface, input reports (while touch reports are on, one each 10 ms):
  *   inlen 65 (generic): [0] 0x01, 10 x 5 bytes (ID << 3 | tip, X low, X high & 0x7F, Y low,
  *     Y high & 0x7F; ID 0 empty), [51..52] time stamp, [53] contact count
