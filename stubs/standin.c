@@ -316,6 +316,7 @@ static int input_report(int iface, uint8_t *r, int len, int wait_for_period)
             return 0;
         }
         next_touch = now_ms() + 10;
+        read_touch_settings();
         memset(r, 0, dev.inlen);
         return touch_report(r, dev.inlen);
     }
@@ -451,10 +452,6 @@ BOOL ReadFile(void *h, uint8_t *buf, uint32_t n, uint32_t *done, void *overlappe
     for (tries = 0; tries < 50 && !got; tries++)
     {
         pthread_mutex_lock(&dev_lock);
-        if (iface == IF_TOUCH)
-        {
-            read_touch_settings();
-        }
         got = input_report(iface, buf, (int)n, 1);
         pthread_mutex_unlock(&dev_lock);
         if (!got)
