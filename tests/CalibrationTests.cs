@@ -21,11 +21,17 @@ public unsafe class CalibrationTests
         Assert.Equal(new[] { 10, 20 }, new[] { x, y });
     }
 
-    [Fact]
-    public void CatchTouchTakesTipDownTouchesTheHostReads()
+    /// <summary>
+    /// Each touch that a read reports is caught, whatever its tip switch: the 65-byte report
+    /// carries one, the T 62-byte report has none.
+    /// </summary>
+    [Theory]
+    [InlineData("")]
+    [InlineData("inlen=62\n")]
+    public void CatchTouchTakesEachTouchTheHostReads(string layout)
     {
         int x, y;
-        StandIn.Open(StandIn.T2 + "touch=1 1000 2000 1\ntouch=2 5000 6000 0\n");
+        StandIn.Open(StandIn.T2 + layout + "touch=1 1000 2000 1\ntouch=2 5000 6000 0\n");
         DotNetDll.enableStreaming(0);
         DotNetDll.set_CatchTouch(true);
         for (int k = 0; k < 200 && DotNetDll.get_TouchesReceived() < 2; k++)
@@ -38,11 +44,10 @@ public unsafe class CalibrationTests
         DotNetDll.ControllerGetTouches();
         Assert.Equal(2, received);
         Assert.Equal(received, DotNetDll.get_TouchesReceived());
-        for (int k = 0; k < received; k++)
-        {
-            DotNetDll.get_ReceivedXY(k, &x, &y);
-            Assert.Equal(new[] { 1000, 2000 }, new[] { x, y });
-        }
+        DotNetDll.get_ReceivedXY(0, &x, &y);
+        Assert.Equal(new[] { 1000, 2000 }, new[] { x, y });
+        DotNetDll.get_ReceivedXY(1, &x, &y);
+        Assert.Equal(new[] { 5000, 6000 }, new[] { x, y });
     }
 
     [Fact]

@@ -51,14 +51,15 @@ namespace BriteFen
 
         /// <summary>
         /// Called by DotNetDll.ControllerGetTouches after each successful read: while catching,
-        /// each touch with its tip down adds its raw position to ReceivedXY, while there is room.
+        /// each touch that the read reported (ID not 0), whatever its tip switch, adds its raw
+        /// position to ReceivedXY, while there is room.
         /// </summary>
         internal void CatchTouches()
         {
             ct_device.TouchPoint[] touches = m_Device.dll_m_Touches.touches;
             for (int i = 0; m_CatchTouch && i < touches.Length && m_TouchesReceived < m_ReceivedXY.GetLength(0); i++)
             {
-                if (touches[i].tipsw)
+                if (touches[i].ID != 0)
                 {
                     set_m_ReceivedXY(m_TouchesReceived++, touches[i].xu, touches[i].yu);
                 }
