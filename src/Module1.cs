@@ -91,7 +91,7 @@ internal partial class Module1
 	public unsafe static extern void* SetupDiGetClassDevsUM(_GUID* ClassGuid, char* Enumerator, HWND__* hwndParent, uint Flags);
 
 	[DllImport("hid.dll", EntryPoint = "HidD_FreePreparsedData", CharSet = CharSet.Unicode, ExactSpelling = false, PreserveSig = true)]
-	public unsafe static extern byte HidD_FreePreparsedData(uint** PreparsedData);
+	public unsafe static extern byte HidD_FreePreparsedData(uint* PreparsedData);
 
 	[DllImport("hid.dll", EntryPoint = "HidD_GetFeature", CharSet = CharSet.Unicode, ExactSpelling = false, PreserveSig = true)]
 	public unsafe static extern byte HidD_GetFeature(void* HidDeviceObject, void* ReportBuffer, uint ReportBufferLength);

@@ -104,5 +104,12 @@ public class ParametersTests
         DotNetDll.closeRandomAccessParameters();
         Assert.False(DotNetDll.isDeviceAttached(2));
         Assert.Equal("", new string(DotNetDll.getRandomAccess_strValue(StandIn.Ansi("Asset Tag"))));
+
+        // Disposing a device releases its random-access parameters interface too.
+        ct_device.SelsatiaDevice own = new ct_device.SelsatiaDevice();
+        own.openRandomAccessParameters();
+        Assert.True(own.m_HidParams.findDevice(0x0F0F, 0x0001));
+        own.Dispose();
+        Assert.False(own.m_HidParams.isDeviceAttached());
     }
 }

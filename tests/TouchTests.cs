@@ -102,8 +102,19 @@ public class TouchTests
     {
         Assert.Equal(0, StandIn.Open(settings + Touches));
         DotNetDll.ControllerStartDebugInterface();
-        DotNetDll.ResizeArrays();
         SelsatiaDevice device = Device();
+        // Before ResizeArrays there is no image: reads leave the target as it is.
+        ushort[] part = new ushort[10];
+        fixed (ushort* p = part)
+        {
+            DotNetDll.ControllerGetImg(p, true);
+        }
+        device.ControllerGetImg(part, true);
+        device.ControllerGetImg(part);
+        ushort z = 0;
+        Assert.False(device.ControllerGetZ(0, 0, ref z));
+        Assert.Equal(new ushort[10], part);
+        DotNetDll.ResizeArrays();
         int newImages = 0;
         device.EventNewImage += (sender, e) => newImages++;
         ushort[] image = new ushort[device.FrameWidth * device.FrameHeight];
@@ -130,9 +141,11 @@ public class TouchTests
             return again[0] != 0;
         }));
         Assert.Equal(image, again);
-        ushort z = 0;
         Assert.True(device.ControllerGetZ(36, 4, ref z));
         Assert.Equal(500, z);
+        // A shorter target takes the image's first cells.
+        device.ControllerGetImg(part, false);
+        Assert.Equal(image[9], part[9]);
     }
 
     [Fact]

@@ -122,7 +122,8 @@ namespace BriteFen
  
         /// <summary>
         /// touchImg must have room for dll_m_Image.Length ushorts, because exactly that many are
-        /// copied with no bounds check. A null pointer or a false lock flag skips the read.
+        /// copied with no bounds check. A null pointer, a false lock flag or no image yet (before
+        /// ResizeArrays) skips the read.
         /// </summary>
         unsafe public static void ControllerGetImg(ushort* touchImg, [MarshalAsAttribute(UnmanagedType.U1)] bool p_Premium)
         {
@@ -133,7 +134,7 @@ namespace BriteFen
             {
                 return;
             }
-            if (touchImg != null)
+            if (touchImg != null && m_SelsatiaDevice.dll_m_Image != null)
             {
                 int nCS = m_SelsatiaDevice.dll_m_Image.Length;
                 imgBuffer = new ushort[nCS];

@@ -142,7 +142,7 @@ namespace UsbHid
                 return false;
             }
             int status = Module1.HidP_GetCapsUM(preparsed, &caps);
-            Module1.HidD_FreePreparsedData((uint**)preparsed);
+            Module1.HidD_FreePreparsedData(preparsed);
             if (status != HIDP_STATUS_SUCCESS)
             {
                 Module1.MyCloseHandle(handle);

@@ -16,10 +16,14 @@ namespace ct_device
         /// <summary>
         /// Reads a new image from the device into m_Image: polled as buffer type 4 (image polling),
         /// else assembled from the 0x03 reports streamed on the custom interface. True once a
-        /// whole image is in.
+        /// whole image is in. False before ResizeArrays has allocated the image.
         /// </summary>
         public bool updateImageData()
         {
+            if (m_Image == null)
+            {
+                return false;
+            }
             if (m_ImagePolling)
             {
                 ControllerSendCommand(m_HidTouch, 0x9f, 0x04);

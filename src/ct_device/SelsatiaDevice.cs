@@ -206,6 +206,10 @@ namespace ct_device
             {
                 m_HidCustom.Dispose();
             }
+            if (m_HidParams != null)
+            {
+                m_HidParams.Dispose();
+            }
             if (m_Parameters != null)
             {
                 m_Parameters.Dispose();
@@ -964,7 +968,12 @@ namespace ct_device
                 return;
             }
 
-            Array.Copy(m_Image, touchImg, m_Image.Length);
+            if (m_Image == null || touchImg == null)
+            {
+                return;
+            }
+
+            Array.Copy(m_Image, touchImg, Math.Min(m_Image.Length, touchImg.Length));
         }
 
         /// <summary>
@@ -994,7 +1003,7 @@ namespace ct_device
             ushort i;
 
             i = (ushort)(((uint)p_Y * (uint)m_FrameWidth) + (uint)p_X);
-            if (i < 0 || i >= m_Image.Length)
+            if (m_Image == null || i < 0 || i >= m_Image.Length)
             {
                 return false;
             }
@@ -1167,15 +1176,6 @@ namespace ct_device
                     return false;
                 }
 
-                bool isSuccess = false;
-                buffer = ControllerGetBuffer(ref isSuccess);
-
-                // If received an empty report, return.
-                if (!isSuccess || buffer.Length == 0)
-                {
-                    return false;
-                }
-
                 if (SVNRevision < 776)
                 {
                     System.Threading.Thread.Sleep(6);
@@ -1183,6 +1183,15 @@ namespace ct_device
                 else
                 {
                     System.Threading.Thread.Sleep(1);
+                }
+
+                bool isSuccess = false;
+                buffer = ControllerGetBuffer(ref isSuccess);
+
+                // If received an empty report, return.
+                if (!isSuccess || buffer.Length == 0)
+                {
+                    return false;
                 }
 
                 index = 0;
