@@ -101,9 +101,14 @@ public class ParametersTests
         Assert.True(DotNetDll.setRandomAccess_UpToDate(1, false));
         Assert.False(DotNetDll.getRandomAccess_UpToDate(1));
 
+        // Closing releases the interface: reads fail, and a later open makes a new one.
+        UsbHid.usbHidCommunication closed = Device().m_HidParams;
         DotNetDll.closeRandomAccessParameters();
-        Assert.False(DotNetDll.isDeviceAttached(2));
+        Assert.False(closed.isDeviceAttached());
+        Assert.False(DotNetDll.readRandomAccessParameter());
         Assert.Equal("", new string(DotNetDll.getRandomAccess_strValue(StandIn.Ansi("Asset Tag"))));
+        DotNetDll.openRandomAccessParameters();
+        Assert.NotSame(closed, Device().m_HidParams);
 
         // Disposing a device releases its random-access parameters interface too.
         ct_device.SelsatiaDevice own = new ct_device.SelsatiaDevice();
