@@ -101,14 +101,15 @@ public class ParametersTests
         Assert.True(DotNetDll.setRandomAccess_UpToDate(1, false));
         Assert.False(DotNetDll.getRandomAccess_UpToDate(1));
 
-        // Closing releases the interface: reads fail, and a later open makes a new one.
-        UsbHid.usbHidCommunication closed = Device().m_HidParams;
         DotNetDll.closeRandomAccessParameters();
-        Assert.False(closed.isDeviceAttached());
-        Assert.False(DotNetDll.readRandomAccessParameter());
+        Assert.False(DotNetDll.isDeviceAttached(2));
         Assert.Equal("", new string(DotNetDll.getRandomAccess_strValue(StandIn.Ansi("Asset Tag"))));
+        // A later open keeps the closed interface, and findDevice attaches it again.
         DotNetDll.openRandomAccessParameters();
-        Assert.NotSame(closed, Device().m_HidParams);
+        DotNetDll.findDevice(2);
+        Device().m_RandomAccessParameters[0].Value = "";
+        Assert.True(DotNetDll.readRandomAccessParameter());
+        Assert.Equal("777", Device().m_RandomAccessParameters[0].Value);
 
         // Disposing a device releases its random-access parameters interface too.
         ct_device.SelsatiaDevice own = new ct_device.SelsatiaDevice();

@@ -42,7 +42,7 @@ public class StartTests
         DotNetDll.ControllerStartDebugInterface();
         DotNetDll.ReleaseDevice();
         Assert.False(DotNetDll.isDeviceAttached(1));
-        Assert.Null(ParametersTests.Device().m_HidParams);
+        Assert.False(DotNetDll.isDeviceAttached(2));
         Assert.False(DotNetDll.get_DebugInterfaceOpen());
         DotNetDll.Init(0);
     }

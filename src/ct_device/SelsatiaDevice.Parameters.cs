@@ -103,10 +103,6 @@ namespace ct_device
         /// </summary>
         private byte[] RandomAccessReport(byte p_Op, RandomAccessParameter p_Parameter)
         {
-            if (m_HidParams == null)
-            {
-                return null;
-            }
             byte[] name = Encoding.UTF8.GetBytes(p_Parameter.Name);
             byte[] value = Encoding.UTF8.GetBytes(p_Op == 2 ? p_Parameter.Value : "");
             byte[] report = new byte[m_HidParams.getFeatureByteLength()];

@@ -1491,7 +1491,6 @@ namespace ct_device
 
                 // Disconnect from HID device.
                 m_HidParams.detachUsbDevice();
-                m_HidParams = null;
             }
         }
 
