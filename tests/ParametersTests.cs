@@ -4,7 +4,7 @@ using BriteFen;
 using Xunit;
 
 /// <summary>
-/// Issue 6: the parameter table, the loaded parameters and the random-access parameters.
+/// The parameter table, the loaded parameters and the random-access parameters.
 /// </summary>
 public class ParametersTests
 {

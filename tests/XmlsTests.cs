@@ -4,7 +4,7 @@ using BriteFen;
 using Xunit;
 
 /// <summary>
-/// Issue 7: loading XMLS configurations, their ID check, hash and encryption.
+/// Loading XMLS configurations, their ID check, hash and encryption.
 /// </summary>
 public class XmlsTests
 {
