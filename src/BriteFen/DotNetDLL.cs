@@ -551,15 +551,15 @@ namespace BriteFen
 
             if (model == 1)
             {
-                returnValue = (int)m_SelsatiaDevice.m_HidCustom.getInBufLen();
+                returnValue = m_SelsatiaDevice.m_HidCustom.getInBufLen();
             }
             else if (model == 2)
             {
-                returnValue = (int)m_SelsatiaDevice.m_HidParams.getInBufLen();
+                returnValue = m_SelsatiaDevice.m_HidParams.getInBufLen();
             }
             else
             {
-                returnValue = (int)m_SelsatiaDevice.m_HidTouch.getInBufLen();
+                returnValue = m_SelsatiaDevice.m_HidTouch.getInBufLen();
             }
             return returnValue;
         }
@@ -571,15 +571,15 @@ namespace BriteFen
             int returnValue;
             if (model == 1)
             {
-                returnValue = (int)m_SelsatiaDevice.m_HidCustom.getOutBufLen();
+                returnValue = m_SelsatiaDevice.m_HidCustom.getOutBufLen();
             }
             else if (model == 2)
             {
-                returnValue = (int)m_SelsatiaDevice.m_HidParams.getOutBufLen();
+                returnValue = m_SelsatiaDevice.m_HidParams.getOutBufLen();
             }
             else
             {
-                returnValue = (int)m_SelsatiaDevice.m_HidTouch.getOutBufLen();
+                returnValue = m_SelsatiaDevice.m_HidTouch.getOutBufLen();
             }
             return returnValue;
         }
@@ -735,7 +735,7 @@ namespace BriteFen
             string str = null;
             str = m_SelsatiaDevice.dll_getRandomAccess_strValue(name);
             maxCS = str.Length;
-            returnValue = (char*)Module1.bwg((UInt32)((int)((uint)(maxCS + 1) * 2)));
+            returnValue = (char*)Module1.bwg((uint)((maxCS + 1) * 2));
             for (iCS = 0; iCS < maxCS; iCS++)
             {
                 *(returnValue + iCS ) = str[iCS];
@@ -961,20 +961,20 @@ namespace BriteFen
                         {
                             if ((val.ToLower().StartsWith("0x404a")) == true)
                             {
-                                Rvalues = (string)val;
+                                Rvalues = val;
                             }
                             else if ((val.ToLower().StartsWith("0x")) == true)
                             {
-                                Rvalues = (string)("0x404A" + val.Substring(2));
+                                Rvalues = "0x404A" + val.Substring(2);
                             }
                             else
                             {
-                                Rvalues = (string)("0x404A" + val);
+                                Rvalues = "0x404A" + val;
                             }
                         }
                         else
                         {
-                            Rvalues = (string)val;
+                            Rvalues = val;
                         }
                         // The stored value replaces the header parameter at the mapped index. It
                         // only reaches the device through a later parameter send.
@@ -1036,14 +1036,14 @@ namespace BriteFen
 
         public static void set_AS1623_Limit([MarshalAsAttribute(UnmanagedType.U1)] bool value)
         {
-            m_SelsatiaDevice.m_AS1623_Limit = (bool)value;
+            m_SelsatiaDevice.m_AS1623_Limit = value;
         }
 
         [return: MarshalAsAttribute(UnmanagedType.U1)]
         public static bool get_AS1623_Limit()
         {
             bool returnValue;
-            returnValue = (bool)m_SelsatiaDevice.m_AS1623_Limit;
+            returnValue = m_SelsatiaDevice.m_AS1623_Limit;
             return returnValue;
         }
 
@@ -1164,14 +1164,14 @@ namespace BriteFen
 
         public static void set_Chk_XMLSID([MarshalAsAttribute(UnmanagedType.U1)] bool value)
         {
-            m_DeviceParameters.set_m_Chk_XMLSID((bool)value);
+            m_DeviceParameters.set_m_Chk_XMLSID(value);
         }
 
         [return: MarshalAsAttribute(UnmanagedType.U1)]
         public static bool get_Chk_XMLSID()
         {
             bool returnValue;
-            returnValue = (bool)m_DeviceParameters.get_m_Chk_XMLSID();
+            returnValue = m_DeviceParameters.get_m_Chk_XMLSID();
             return returnValue;
         }
 
@@ -1215,14 +1215,14 @@ namespace BriteFen
 
         public static void set_Save_DisplayName([MarshalAsAttribute(UnmanagedType.U1)] bool value)
         {
-            m_DeviceParameters.set_m_Save_DisplayName((bool)value);
+            m_DeviceParameters.set_m_Save_DisplayName(value);
         }
 
         [return: MarshalAsAttribute(UnmanagedType.U1)]
         public static bool get_Save_DisplayName()
         {
             bool returnValue;
-            returnValue = (bool)m_DeviceParameters.get_m_Save_DisplayName();
+            returnValue = m_DeviceParameters.get_m_Save_DisplayName();
              return returnValue;
         }
 
@@ -1255,13 +1255,13 @@ namespace BriteFen
         {
             bool returnValue;
 
-           returnValue = (bool) m_SelsatiaDevice.m_Parameters.isEmpty();
+           returnValue = m_SelsatiaDevice.m_Parameters.isEmpty();
             return returnValue;
         }
 
         public static void set_CatchTouch([MarshalAsAttribute(UnmanagedType.U1)] bool value)
         {
-            m_DeviceParameters.set_CatchTouch((bool)value);
+            m_DeviceParameters.set_CatchTouch(value);
         }
 
         public static ushort get_TouchesReceived()
@@ -1274,7 +1274,7 @@ namespace BriteFen
 
         public static void set_TouchesReceived(ushort value)
         {
-            m_DeviceParameters.set_m_TouchesReceived((ushort)value);
+            m_DeviceParameters.set_m_TouchesReceived(value);
         }
 
         public static int get_TargetedXY_Length()
@@ -1291,7 +1291,7 @@ namespace BriteFen
 
         public static void set_TargetedXY(int index, int ptX, int ptY)
         {
-             m_DeviceParameters.set_m_TargetedXY(index, (int)ptX, (int)ptY);
+             m_DeviceParameters.set_m_TargetedXY(index, ptX, ptY);
         }
 
         public static int get_ReceivedXY_Length()
@@ -1308,7 +1308,7 @@ namespace BriteFen
 
         public static void set_ReceivedXY(int index, int ptX, int ptY)
         {
-            m_DeviceParameters.set_m_ReceivedXY(index, (int)ptX, (int)ptY);
+            m_DeviceParameters.set_m_ReceivedXY(index, ptX, ptY);
         }
 
 
@@ -1329,7 +1329,7 @@ namespace BriteFen
 
         public static void set_AveragedXY(int index, double ptX, double ptY)
         {
-             m_DeviceParameters.set_m_AveragedXY(index, (double)ptX, (double)ptY);
+             m_DeviceParameters.set_m_AveragedXY(index, ptX, ptY);
          }
 
         public static void GetCpuSpeed2()
