@@ -143,7 +143,6 @@ namespace BriteFen
                 {
                     *(touchImg + k) = imgBuffer[k];
                 }
-                imgBuffer = null;
             }
         }
 
@@ -366,9 +365,8 @@ namespace BriteFen
         public static void set_ControllerType(uint value)
         {
             string str = null;
-            uint newVal = value;
-  
-            str = newVal.ToString("X08");
+
+            str = value.ToString("X08");
             // The value is formatted as eight hex digits, so the first four characters are the
             // upper 16 bits. For example 0xFFFF1234 gives "FFFF1234", which maps to "R" before the
             // fifth digit is ever checked.
@@ -595,18 +593,15 @@ namespace BriteFen
             bool returnValue;
             if (model == 1)
             {
-                IntPtr local_IhandleOfWindow = (IntPtr)handleOfWindow;
-                returnValue = m_SelsatiaDevice.m_HidCustom.RegisterIF0(local_IhandleOfWindow);
+                returnValue = m_SelsatiaDevice.m_HidCustom.RegisterIF0((IntPtr)handleOfWindow);
             }
             else if (model == 2)
             {
-                IntPtr local_IhandleOfWindow = (IntPtr)handleOfWindow;
-                returnValue = m_SelsatiaDevice.m_HidParams.RegisterIF0(local_IhandleOfWindow);
+                returnValue = m_SelsatiaDevice.m_HidParams.RegisterIF0((IntPtr)handleOfWindow);
             }
             else
             {
-                IntPtr local_IhandleOfWindow = (IntPtr)handleOfWindow;
-                returnValue = m_SelsatiaDevice.m_HidTouch.RegisterIF0(local_IhandleOfWindow);
+                returnValue = m_SelsatiaDevice.m_HidTouch.RegisterIF0((IntPtr)handleOfWindow);
             }
             return returnValue;
         }
