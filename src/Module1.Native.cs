@@ -43,14 +43,6 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// A native buffer handed to the caller, who releases it.
-	/// </summary>
-	internal unsafe static void* bwg(uint size)
-	{
-		return Marshal.AllocHGlobal((int)size).ToPointer();
-	}
-
-	/// <summary>
 	/// Reads the performance-counter frequency that AdvSleep counts with.
 	/// </summary>
 	internal unsafe static void GetCpuSpeed()

@@ -719,7 +719,7 @@ namespace BriteFen
             return returnValue;
         }
         /// <summary>
-        /// Allocates (length + 1) * 2 bytes through Module1.bwg for UTF-16 characters plus a
+        /// Allocates (length + 1) * 2 bytes through Module1.malloc for UTF-16 characters plus a
         /// terminating zero. For example, "AB" takes 6 bytes. The buffer belongs to the caller.
         /// </summary>
         unsafe public static char* getRandomAccess_strValue(sbyte* name)
@@ -730,7 +730,7 @@ namespace BriteFen
             string str = null;
             str = m_SelsatiaDevice.dll_getRandomAccess_strValue(name);
             maxCS = str.Length;
-            returnValue = (char*)Module1.bwg((uint)((maxCS + 1) * 2));
+            returnValue = (char*)Module1.malloc((uint)((maxCS + 1) * 2));
             for (iCS = 0; iCS < maxCS; iCS++)
             {
                 *(returnValue + iCS ) = str[iCS];
