@@ -344,7 +344,7 @@ namespace ct_device
                     ControllerSendCommand(m_HidTouch, 0x05, 1);
                     // Begin waiting for debug interface response.
                     m_HidCustom.isActive(true);
-                    int begin_tick = (int)Module1.clock();
+                    int begin_tick = Module1.clock();
                     // Wait response or timeout (2 sec max.).
                     while (m_HidCustom.isActive() == false && Module1.clock() < (begin_tick + timeout))
                     {
@@ -401,7 +401,7 @@ namespace ct_device
 
                     m_HidCustom.isActive(true);
 
-                    int begin_tick = (int)Module1.clock();
+                    int begin_tick = Module1.clock();
                     while (m_HidCustom.isActive() == true && Module1.clock() < begin_tick + 2000)
                     {
                         System.Windows.Forms.Application.DoEvents();
@@ -586,26 +586,26 @@ namespace ct_device
                     }
 
                     /* ReportID + touch reports always on 62 Bytes */
-                    tmp1 = *((byte*)(ptr + position));
+                    tmp1 = *(ptr + position);
                     position++;
                     for (index = 0; index < 10; index++)
                     {
                         /* Confidence, TipSwitch */
-                        tmp1 = *((byte*)(ptr + position));
+                        tmp1 = *(ptr + position);
                         position++;
 
                         /* ID */
-                        id = *((byte*)(ptr + position));
+                        id = *(ptr + position);
                         p_Touches.touches[index].ID = id;
                         position++;
                         /* X,Y */
-                        tmp = (ushort)*((byte*)(ptr + position));
+                        tmp = *(ptr + position);
                         position++;
-                        tmp = (ushort)(tmp + (*((byte*)(ptr + position)) << 8));
+                        tmp = (ushort)(tmp + (*(ptr + position) << 8));
                         position++;
-                        tmp_2 = (ushort)*((byte*)(ptr + position));
+                        tmp_2 = *(ptr + position);
                         position++;
-                        tmp_2 = (ushort)(tmp_2 + (*((byte*)(ptr + position)) << 8));
+                        tmp_2 = (ushort)(tmp_2 + (*(ptr + position) << 8));
                         position++;
                         p_Touches.touches[index].xu = tmp;
                         p_Touches.touches[index].yu = tmp_2;
@@ -614,7 +614,7 @@ namespace ct_device
                         p_Touches.touches[index].z = 0xFF;
                     }
                     /* ContactCount */
-                    tmp1 = *((byte*)(ptr + position));
+                    tmp1 = *(ptr + position);
                     p_Touches.nTotal = tmp1;
                     position++;
                 }
@@ -631,26 +631,26 @@ namespace ct_device
                     }
 
                     /* ReportID + touch reports always on 82 Bytes */
-                    tmp1 = *((byte*)(ptr + position));
+                    tmp1 = *(ptr + position);
                     position++;
                     for (index = 0; index < 10; index++)
                     {
                         /* Confidence, TipSwitch */
-                        tmp1 = *((byte*)(ptr + position));
+                        tmp1 = *(ptr + position);
                         position++;
 
                         /* ID */
-                        id = *((byte*)(ptr + position));
+                        id = *(ptr + position);
                         p_Touches.touches[index].ID = id;
                         position++;
                         /* X,Y */
-                        tmp = (ushort)*((byte*)(ptr + position));
+                        tmp = *(ptr + position);
                         position++;
-                        tmp = (ushort)(tmp + (*((byte*)(ptr + position)) << 8));
+                        tmp = (ushort)(tmp + (*(ptr + position) << 8));
                         position++;
-                        tmp_2 = (ushort)*((byte*)(ptr + position));
+                        tmp_2 = *(ptr + position);
                         position++;
-                        tmp_2 = (ushort)(tmp_2 + (*((byte*)(ptr + position)) << 8));
+                        tmp_2 = (ushort)(tmp_2 + (*(ptr + position) << 8));
                         position++;
                         p_Touches.touches[index].xu = tmp;
                         p_Touches.touches[index].yu = tmp_2;
@@ -659,14 +659,14 @@ namespace ct_device
                         p_Touches.touches[index].z = 0xFF;
                         /* TimeStamp */
                         {
-                            ushort timestamp = (ushort)(*((byte*)(ptr + position)) | (*((byte*)(ptr + position + 1)) << 8));
+                            ushort timestamp = (ushort)(*(ptr + position) | (*(ptr + position + 1) << 8));
                             p_Touches.touches[index].t = timestamp;
                             position += 1;
                             position += 1;
                         }
                     }
                     /* ContactCount */
-                    tmp1 = *((byte*)(ptr + position));
+                    tmp1 = *(ptr + position);
                     p_Touches.nTotal = tmp1;
                     position++;
                 }
@@ -692,9 +692,9 @@ namespace ct_device
 
                     for (j = 0; j < testData.Length; j++)
                     {
-                        testData[j] = *((byte*)(ptr + j));
+                        testData[j] = *(ptr + j);
                     }
-                    tmp1 = *((byte*)(ptr + position));
+                    tmp1 = *(ptr + position);
                     position++;
 
                     /* Only for multitouch devices */
@@ -706,14 +706,14 @@ namespace ct_device
                     }
 
                     /* Report TimeStamp */
-                    p_Touches.TimeStamp = (ushort)(*((byte*)(ptr + (m_NTouchPerReport * m_NBytesTouch + 1))) | (*((byte*)(ptr + (m_NTouchPerReport * m_NBytesTouch + 2))) << 8));
+                    p_Touches.TimeStamp = (ushort)(*(ptr + (m_NTouchPerReport * m_NBytesTouch + 1)) | (*(ptr + (m_NTouchPerReport * m_NBytesTouch + 2)) << 8));
 
                     for (index = 0; index < NTouchPerReport; index++)
                     {
-                        tmp1 = *((byte*)(ptr + position));
+                        tmp1 = *(ptr + position);
                         position++;
 
-                        id = (byte)((byte)(tmp1 >> 3) & 0x1F);
+                        id = (byte)((tmp1 >> 3) & 0x1F);
                         if (id > m_nTouchesMax)
                         {
                             Module1.free(ptr);
@@ -742,13 +742,13 @@ namespace ct_device
                         }
 
                         p_Touches.touches[id].ID = (byte)(id + 1);
-                        tmp = *((byte*)(ptr + position));
+                        tmp = *(ptr + position);
                         position++;
-                        tmp = (ushort)(tmp + (ushort)(((*((byte*)(ptr + position))) & 0x7F) << 8));
+                        tmp = (ushort)(tmp + ((*(ptr + position) & 0x7F) << 8));
                         position++;
-                        tmp_2 = *((byte*)(ptr + position));
+                        tmp_2 = *(ptr + position);
                         position++;
-                        tmp_2 = (ushort)(tmp_2 + (ushort)(((*((byte*)(ptr + position))) & 0x7F) << 8));
+                        tmp_2 = (ushort)(tmp_2 + ((*(ptr + position) & 0x7F) << 8));
                         position++;
                         p_Touches.touches[id].xu = tmp;
                         p_Touches.touches[id].yu = tmp_2;
@@ -759,7 +759,7 @@ namespace ct_device
                     }
                     /* TimeStamp */
                     position += 2;
-                    if (*((byte*)(ptr + position)) == 0)
+                    if (*(ptr + position) == 0)
                     {
                         /* add real touchpoint count to the value reported from fake report */
                         p_Touches.nTotal = (byte)(p_Touches.nTotal + contact_count);
@@ -767,7 +767,7 @@ namespace ct_device
                     else
                     {
                         /* this path is not to be occurred in protocol V2.3 because this is for v2.2 */
-                        p_Touches.nTotal = *((byte*)(ptr + position));
+                        p_Touches.nTotal = *(ptr + position);
                     }
                 }
                 Module1.free(ptr);
@@ -791,11 +791,11 @@ namespace ct_device
                         }
 
                         /* ReportID + touch reports always on 62 Bytes */
-                        tmp1 = *((byte*)(ptr + position));
+                        tmp1 = *(ptr + position);
                         position++;
                         for (index = 0; index < 10; index++)
                         {
-                            tipSwitch = (byte)(*((byte*)(ptr + position)));
+                            tipSwitch = *(ptr + position);
                             if ((tipSwitch & 0x10) == 0x10)
                             {
                                 p_Touches.touches[index].tipsw = true;
@@ -807,18 +807,18 @@ namespace ct_device
                             position++;
 
                             /* ID */
-                            id = *((byte*)(ptr + position));
+                            id = *(ptr + position);
                             p_Touches.touches[index].ID = id;
                             position++;
 
                             /* X,Y */
-                            tmp = (ushort)*((byte*)(ptr + position));
+                            tmp = *(ptr + position);
                             position++;
-                            tmp = (ushort)(tmp + (*((byte*)(ptr + position)) << 8));
+                            tmp = (ushort)(tmp + (*(ptr + position) << 8));
                             position++;
-                            tmp_2 = (ushort)*((byte*)(ptr + position));
+                            tmp_2 = *(ptr + position);
                             position++;
-                            tmp_2 = (ushort)(tmp_2 + (*((byte*)(ptr + position)) << 8));
+                            tmp_2 = (ushort)(tmp_2 + (*(ptr + position) << 8));
                             position++;
                             p_Touches.touches[index].xu = tmp;
                             p_Touches.touches[index].yu = tmp_2;
@@ -827,7 +827,7 @@ namespace ct_device
                             p_Touches.touches[index].z = 0xFF;
                         }
                         /* ContactCount */
-                        tmp1 = *((byte*)(ptr + position));
+                        tmp1 = *(ptr + position);
                         p_Touches.nTotal = tmp1;
                         position++;
                     }
@@ -865,16 +865,16 @@ namespace ct_device
                         {
                             if ((j % 5) == 1)
                             {
-                                id = *((byte*)(ptr + j));
-                                contacts[j] = (byte)((byte)(id >> 3) & 0x1F);
+                                id = *(ptr + j);
+                                contacts[j] = (byte)((id >> 3) & 0x1F);
                             }
                             else
                             {
-                                contacts[j] = *((byte*)(ptr + j));
+                                contacts[j] = *(ptr + j);
                             }
                         }
 
-                        tmp1 = *((byte*)(ptr + position));
+                        tmp1 = *(ptr + position);
                         position++;
 
                         /* Only for multitouch devices */
@@ -885,10 +885,10 @@ namespace ct_device
                         }
                         for (index = 0; index < NTouchPerReport; index++)
                         {
-                            tmp1 = *((byte*)(ptr + position));
+                            tmp1 = *(ptr + position);
                             position++;
 
-                            id = (byte)((byte)(tmp1 >> 3) & 0x1F);
+                            id = (byte)((tmp1 >> 3) & 0x1F);
                             if (id > m_nTouchesMax)
                             {
                                 Module1.free(ptr);
@@ -916,23 +916,23 @@ namespace ct_device
                             }
 
                             p_Touches.touches[id].ID = (byte)(id + 1);
-                            tmp = *((byte*)(ptr + position));
+                            tmp = *(ptr + position);
                             position++;
-                            tmp = (ushort)(tmp + (ushort)(((*((byte*)(ptr + position))) & 0x7F) << 8));
+                            tmp = (ushort)(tmp + ((*(ptr + position) & 0x7F) << 8));
                             position++;
-                            tmp_2 = *((byte*)(ptr + position));
+                            tmp_2 = *(ptr + position);
                             position++;
-                            tmp_2 = (ushort)(tmp_2 + (ushort)(((*((byte*)(ptr + position))) & 0x7F) << 8));
+                            tmp_2 = (ushort)(tmp_2 + ((*(ptr + position) & 0x7F) << 8));
                             position++;
                             p_Touches.touches[id].x = (float)tmp / 0x7FFF;
                             p_Touches.touches[id].y = (float)tmp_2 / 0x7FFF;
                             p_Touches.touches[id].z = 0xFF;
-                            p_Touches.touches[id].t = (ushort)(*((byte*)(ptr + (m_NTouchPerReport * m_NBytesTouch + 1))) | (*((byte*)(ptr + (m_NTouchPerReport * m_NBytesTouch + 2))) << 8));
+                            p_Touches.touches[id].t = (ushort)(*(ptr + (m_NTouchPerReport * m_NBytesTouch + 1)) | (*(ptr + (m_NTouchPerReport * m_NBytesTouch + 2)) << 8));
                         }
 
                         /* TimeStamp */
                         position += 2;
-                        if (*((byte*)(ptr + position)) == 0)
+                        if (*(ptr + position) == 0)
                         {
                             /* add real touchpoint count to the value reported from fake report */
                             p_Touches.nTotal = (byte)(p_Touches.nTotal + contact_count);
@@ -940,7 +940,7 @@ namespace ct_device
                         else
                         {
                             /* this path is not to be occurred in protocol V4 because this is for v4.2 */
-                            p_Touches.nTotal = *((byte*)(ptr + position));
+                            p_Touches.nTotal = *(ptr + position);
                         }
                     }
 
@@ -1002,7 +1002,7 @@ namespace ct_device
         {
             ushort i;
 
-            i = (ushort)(((uint)p_Y * (uint)m_FrameWidth) + (uint)p_X);
+            i = (ushort)(p_Y * m_FrameWidth + p_X);
             if (m_Image == null || i < 0 || i >= m_Image.Length)
             {
                 return false;
@@ -1038,11 +1038,11 @@ namespace ct_device
                 testData = new byte[m_HidTouch.getFeatureByteLength()];
                 testData[0] = 0;
                 testDataTemp = testData;
-                testDataTemp[0] = (byte)(0xC2);
-                testDataTemp[1] = (byte)(0x01);
-                testDataTemp[2] = (byte)(0x9f);
-                testDataTemp[3] = (byte)(0x00);
-                testDataTemp[4] = (byte)(7);
+                testDataTemp[0] = 0xC2;
+                testDataTemp[1] = 0x01;
+                testDataTemp[2] = 0x9f;
+                testDataTemp[3] = 0x00;
+                testDataTemp[4] = 7;
 
                 if (m_HidTouch.hid_set_feature(testDataTemp) == false)
                 {
@@ -1165,11 +1165,11 @@ namespace ct_device
                 testData = new byte[m_HidTouch.getFeatureByteLength()];
                 testData[0] = 0;
                 testDataTemp = testData;
-                testDataTemp[0] = (byte)(0xC2);
-                testDataTemp[1] = (byte)(0x01);
-                testDataTemp[2] = (byte)(0x9f);
-                testDataTemp[3] = (byte)(0x00);
-                testDataTemp[4] = (byte)(8);
+                testDataTemp[0] = 0xC2;
+                testDataTemp[1] = 0x01;
+                testDataTemp[2] = 0x9f;
+                testDataTemp[3] = 0x00;
+                testDataTemp[4] = 8;
 
                 if (m_HidTouch.hid_set_feature(testDataTemp) == false)
                 {
@@ -1301,11 +1301,11 @@ namespace ct_device
                 testData = new byte[m_HidTouch.getFeatureByteLength()];
                 testData[0] = 0;
                 testDataTemp = testData;
-                testDataTemp[0] = (byte)(0xC2);
-                testDataTemp[1] = (byte)(0x01);
-                testDataTemp[2] = (byte)(0x9f);
-                testDataTemp[3] = (byte)(0x00);
-                testDataTemp[4] = (byte)(9);
+                testDataTemp[0] = 0xC2;
+                testDataTemp[1] = 0x01;
+                testDataTemp[2] = 0x9f;
+                testDataTemp[3] = 0x00;
+                testDataTemp[4] = 9;
 
                 if (m_HidTouch.hid_set_feature(testDataTemp) == false)
                 {
