@@ -1021,11 +1021,9 @@ namespace ct_device
             ushort index;
             byte[] buffer;
             int i;
-            byte[] testData = null;
-            byte[] testDataTemp = null;
+            byte[] request = null;
 
-            testDataTemp = null;
-            testData = null;
+            request = null;
             buffer = null;
 
             if (m_ProtocolVersion != 2)
@@ -1035,16 +1033,14 @@ namespace ct_device
 
             else
             {
-                testData = new byte[m_HidTouch.getFeatureByteLength()];
-                testData[0] = 0;
-                testDataTemp = testData;
-                testDataTemp[0] = 0xC2;
-                testDataTemp[1] = 0x01;
-                testDataTemp[2] = 0x9f;
-                testDataTemp[3] = 0x00;
-                testDataTemp[4] = 7;
+                request = new byte[m_HidTouch.getFeatureByteLength()];
+                request[0] = 0xC2;
+                request[1] = 0x01;
+                request[2] = 0x9f;
+                request[3] = 0x00;
+                request[4] = 7;
 
-                if (m_HidTouch.hid_set_feature(testDataTemp) == false)
+                if (m_HidTouch.hid_set_feature(request) == false)
                 {
                     return false;
                 }
@@ -1149,11 +1145,9 @@ namespace ct_device
             ushort index;
             byte[] buffer;
             int i;
-            byte[] testData = null;
-            byte[] testDataTemp = null;
+            byte[] request = null;
 
-            testDataTemp = null;
-            testData = null;
+            request = null;
             buffer = null;
 
             if (m_ProtocolVersion != 2)
@@ -1162,16 +1156,14 @@ namespace ct_device
             }
             else
             {
-                testData = new byte[m_HidTouch.getFeatureByteLength()];
-                testData[0] = 0;
-                testDataTemp = testData;
-                testDataTemp[0] = 0xC2;
-                testDataTemp[1] = 0x01;
-                testDataTemp[2] = 0x9f;
-                testDataTemp[3] = 0x00;
-                testDataTemp[4] = 8;
+                request = new byte[m_HidTouch.getFeatureByteLength()];
+                request[0] = 0xC2;
+                request[1] = 0x01;
+                request[2] = 0x9f;
+                request[3] = 0x00;
+                request[4] = 8;
 
-                if (m_HidTouch.hid_set_feature(testDataTemp) == false)
+                if (m_HidTouch.hid_set_feature(request) == false)
                 {
                     return false;
                 }
@@ -1280,11 +1272,9 @@ namespace ct_device
 
             byte[] buffer;
             int i;
-            byte[] testData = null;
-            byte[] testDataTemp = null;
+            byte[] request = null;
 
-            testDataTemp = null;
-            testData = null;
+            request = null;
             buffer = null;
 
             if (m_ProtocolVersion != 2)
@@ -1298,16 +1288,14 @@ namespace ct_device
             }
             else
             {
-                testData = new byte[m_HidTouch.getFeatureByteLength()];
-                testData[0] = 0;
-                testDataTemp = testData;
-                testDataTemp[0] = 0xC2;
-                testDataTemp[1] = 0x01;
-                testDataTemp[2] = 0x9f;
-                testDataTemp[3] = 0x00;
-                testDataTemp[4] = 9;
+                request = new byte[m_HidTouch.getFeatureByteLength()];
+                request[0] = 0xC2;
+                request[1] = 0x01;
+                request[2] = 0x9f;
+                request[3] = 0x00;
+                request[4] = 9;
 
-                if (m_HidTouch.hid_set_feature(testDataTemp) == false)
+                if (m_HidTouch.hid_set_feature(request) == false)
                 {
                     return false;
                 }
