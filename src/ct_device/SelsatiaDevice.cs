@@ -2992,13 +2992,12 @@ namespace ct_device
         /// </summary>
         public int dll_MOD_SetImageSrc(int Index, [MarshalAs(UnmanagedType.I1)] bool Updated)
         {
-            bool true_flag = true;
             int retval = -1;
             if ((ControllerType == "T") || (ControllerType == "U"))
             {
                 if (ProtocolVersion == 1)
                 {
-                    if (Updated == true_flag)
+                    if (Updated == true)
                         currentImgSrc = (ushort)Index;
                     ControllerSendCommand(m_HidTouch, 0x10, (byte)Index);
                     Module1.Sleep(150);
@@ -3006,7 +3005,7 @@ namespace ct_device
                 }
                 else if (ProtocolVersion == 2)
                 {
-                    if (Updated == true_flag)
+                    if (Updated == true)
                         currentImgSrc = (ushort)Index;
                     ControllerSendCommand(m_HidTouch, 0xAA, (byte)Index);
                     ControllerSendCommand(m_HidTouch, 0x9f, 0x04);
@@ -3077,21 +3076,17 @@ namespace ct_device
         ////////////////////
         public void dll_MOD_SetUInt32(int Index, uint Value)
         {
-            uint TempValue = Value;
-            m_HeadedParameters.m_Parameters[(ushort)Index].Value = "0x" + TempValue.ToString("X8");
+            m_HeadedParameters.m_Parameters[(ushort)Index].Value = "0x" + Value.ToString("X8");
         }
 
         public void dll_MOD_SetUInt16(int Index, uint Value)
         {
-            uint TempValue = Value;
-            m_HeadedParameters.m_Parameters[(ushort)Index].Value = "0x" + TempValue.ToString("X4");
+            m_HeadedParameters.m_Parameters[(ushort)Index].Value = "0x" + Value.ToString("X4");
         }
 
         public void dll_MOD_SetInt16(int Index, int Value)
         {
-            short TempValue = (short)Value;
-            short TempValue2 = (short)TempValue;
-            m_HeadedParameters.m_Parameters[(ushort)Index].Value = TempValue2.ToString();
+            m_HeadedParameters.m_Parameters[(ushort)Index].Value = ((short)Value).ToString();
         }
 
         public int dll_CheckModel()
